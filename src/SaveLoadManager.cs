@@ -574,6 +574,7 @@ public class SaveLoadManager : MonoBehaviour
         }
         yield return new WaitForEndOfFrame();
         terrainGenerator.GenerateTerrainWithSeed(currentWorldSeed);
+        yield return StartCoroutine(ResetPlayerPosition());
         yield return new WaitForSeconds(2f);
         yield return new WaitForEndOfFrame();
 
