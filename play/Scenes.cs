@@ -156,7 +156,7 @@ public static class Scenes
         var pausePanel = Add<Image>(hud, "PauseMenuPanel").gameObject;
 
         var player = new GameObject("Player") { tag = "Player", layer = PlayerLayer };
-        player.transform.position = new Vector3(0, 60, 0);
+        player.transform.position = new Vector3(5, 70, 5);
         var camera = Add<Camera>(player, "PlayerCamera");
         camera.gameObject.tag = "MainCamera";
         var holder = Child(camera.gameObject, "EquippedItemHolder");

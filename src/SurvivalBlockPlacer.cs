@@ -201,6 +201,8 @@ public class SurvivalBlockPlacer : MonoBehaviour
         targetAttributes = attributes;
         breakProgress = 0f;
         startBreakingPosition = block.transform.position;
+        // The next hit on this block waits for hitCooldown, like every later one.
+        nextHitTime = Time.time + hitCooldown;
         
         // Apply first hit immediately
         ContinueBreaking();

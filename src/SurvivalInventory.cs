@@ -152,7 +152,9 @@ public class SurvivalInventory : MonoBehaviour
             InventorySlot slot = Instantiate(slotPrefab, hotbarGrid).GetComponent<InventorySlot>();
             if (slot != null)
             {
-                slot.Initialize(this, i, true);
+                // Hotbar slots take the combined index SplitStack and SwapSlots read, after the
+                // backpack slots.
+                slot.Initialize(this, inventorySlots.Count + i, true);
                 hotbarSlots.Add(slot);
             }
         }
@@ -278,6 +280,9 @@ public class SurvivalInventory : MonoBehaviour
                     {
                         Destroy(col);
                     }
+                    // The visual is not a block of the world, so saving and clearing player blocks
+                    // must not find it.
+                    Destroy(currentEquippedItem.GetComponent<BlockAttributes>());
                 }
 
                 // Get block attributes (from prefab, not from slot - works for both player and NPCs)

@@ -22,6 +22,14 @@ namespace UnityEngine
             return !Engine.QuitRequested;
         }
 
+        // What was held is let go of, and the game sees that in one more frame, so the next
+        // command is a fresh press.
+        static void Release()
+        {
+            Input.Hold(new KeyCode[0]);
+            Engine.Step();
+        }
+
         class CommandError : Exception { public CommandError(string m) : base(m) { } }
 
         static void Need(string[] p, int count, string usage)
@@ -40,11 +48,13 @@ namespace UnityEngine
                     Need(p, 2, "press KEY[+KEY...]");
                     Input.Hold(Keys(p[1]));
                     Engine.Step();
+                    Release();
                     break;
                 case "hold":
                     Need(p, 3, "hold KEY[+KEY...] SECONDS");
                     Input.Hold(Keys(p[1]));
                     Engine.Run(Number(p[2]));
+                    Release();
                     break;
                 case "mouse":
                     Need(p, 3, "mouse BUTTON SECONDS");
@@ -52,6 +62,7 @@ namespace UnityEngine
                     if (button < 0 || button > 2) throw new CommandError($"no such mouse button: {p[1]}");
                     Input.Hold(new KeyCode[0], button);
                     Engine.Run(Number(p[2]));
+                    Release();
                     break;
                 case "look":
                     Need(p, 3, "look DX DY");

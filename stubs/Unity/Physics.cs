@@ -122,7 +122,7 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        public Vector3 linearVelocity;
+        [NonSerialized] public Vector3 linearVelocity;
         public bool useGravity = true;
         public bool isKinematic;
         public float linearDamping;
@@ -139,7 +139,7 @@ namespace UnityEngine
 
         internal void Step(float dt)
         {
-            if (isKinematic || !gameObject.activeInHierarchy) return;
+            if (isKinematic || gameObject.asset || !gameObject.activeInHierarchy) return;
             linearVelocity += force / mass * dt;
             force = Vector3.zero;
             if (useGravity) linearVelocity += Physics.gravity * dt;

@@ -1,0 +1,155 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+public class PlayerTests : GameTest
+{
+    public PlayerTests() => NewWorld();
+
+    static Transform Player => Get("Player").transform;
+
+    static float HighestOver(float seconds)
+    {
+        float top = Player.position.y;
+        for (int i = 0; i < seconds * 60; i++)
+        {
+            Engine.Step();
+            top = Mathf.Max(top, Player.position.y);
+        }
+        return top;
+    }
+
+    [Fact]
+    public void MovingWalksRunsJumpsFliesAndSwitchesViews()
+    {
+        Do("hold S 0.1");
+        Assert.Equal(-0.5f, Player.position.z, 1);
+        Do("hold S+LeftShift 0.1");
+        Assert.Equal(-1.5f, Player.position.z, 1);
+
+        Output();
+        Do("hold A 0.6");
+        Assert.Contains("[sound] FootstepWalk", Output());
+
+        // A jump rises about jumpHeight; Space again in the air adds nothing.
+        Do("press Space", "wait 0.2", "press Space");
+        Assert.InRange(HighestOver(1.5f), 52.5f, 53.6f);
+        Assert.Equal(51.5f, Player.position.y, 2);
+
+        Do("press B", "hold Space 0.5");
+        Assert.Equal(55.5f, Player.position.y, 1);
+        Do("wait 1");
+        Assert.Equal(55.5f, Player.position.y, 1);
+
+        Transform camera = Get("PlayerCamera").transform;
+        Do("press V", "wait 0.5");
+        Assert.True(camera.localPosition.z < -3f);
+        Do("press V", "wait 0.5");
+        Assert.True(camera.localPosition.z > 3f);
+        Do("press V");
+        Assert.Equal(Vector3.zero, camera.localPosition);
+    }
+
+    [Fact]
+    public void BreakingTakesHitsDropsAndRecordsAndPlacingUsesTheHotbar()
+    {
+        // Looking 70 degrees down aims at the top of the block in front, at (0, 50, 1).
+        WithoutNpcs();
+        Do("look 0 -42", "mouse 0 0.1");
+        BlockAttributes target = Object.FindObjectsOfType<BlockAttributes>().Single(b => Vector3.Distance(b.transform.position, new Vector3(0, 50, 1)) < 0.5f);
+        Assert.Equal(5f, target.currentHealth);
+
+        Do("mouse 0 0.1");
+        Assert.True(target == null);
+        Assert.Contains(new Vector3(0, 50, 1), Get<SurvivalBlockPlacer>("Player").GetBrokenBlocks());
+        Do("wait 1");
+        Assert.Equal(Grass, Slot("HotbarGrid/0").blockPrefab);
+
+        // The aim now meets the block below: the grass goes back on its top face.
+        Do("mouse 1 0.1");
+        BlockAttributes placed = Object.FindObjectsOfType<BlockAttributes>().Single(b => b.transform.parent == null);
+        Assert.Equal(new Vector3(0, 50, 1), placed.transform.position);
+        Assert.True(Slot("HotbarGrid/0").IsEmpty());
+
+        // A block the aim passes through still fills the cell above, so nothing is placed there.
+        Inventory.AddItem(Grass, 5);
+        GameObject hidden = Object.Instantiate(Grass, new Vector3(0, 51, 1), Quaternion.identity);
+        hidden.layer = Scenes.PlayerLayer;
+        Do("mouse 1 0.1");
+        Assert.Equal(5, Slot("HotbarGrid/0").quantity);
+        Assert.Equal(2, Object.FindObjectsOfType<BlockAttributes>().Count(b => b.transform.parent == null));
+    }
+
+    [Fact]
+    public void ADropFliesToThePlayerUnlessTheInventoryIsFull()
+    {
+        GameObject dropPrefab = Grass.GetComponent<BlockAttributes>().dropPrefab;
+        ItemDrop.SpawnDrop(dropPrefab, Grass, Player.position + Vector3.up * 4);
+        Do("wait 0.2");
+        ItemDrop drop = Object.FindObjectOfType<ItemDrop>();
+        Assert.True(Vector3.Distance(drop.transform.position, Player.position) < 3.9f);
+        Do("wait 2");
+        Assert.True(drop == null);
+        Assert.Equal(1, Slot("HotbarGrid/0").quantity);
+
+        Assert.Equal(0, Inventory.AddItem(Grass, 60 * 64 - 2));
+        ItemDrop.SpawnDrop(dropPrefab, Grass, Player.position + Vector3.up * 4, 3);
+        Do("wait 2");
+        drop = Object.FindObjectOfType<ItemDrop>();
+        Assert.Equal(2, drop.quantity);
+        Assert.True(Inventory.HasItem(Grass, 60 * 64));
+    }
+
+    [Fact]
+    public void InventoryOpensSelectsNamesDropsDragsAndSplits()
+    {
+        var controller = Get<FirstPersonController>("Player");
+        Do("press E");
+        Assert.True(Get("InventoryPanel").activeSelf);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
+        Assert.False(controller.enabled);
+        Do("press E");
+        Assert.False(Get("InventoryPanel").activeSelf);
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        Assert.True(controller.enabled);
+
+        Do("press Alpha3");
+        Assert.True(Slot("HotbarGrid/2").highlightImage.enabled);
+        Assert.False(Slot("HotbarGrid/0").highlightImage.enabled);
+        Do("scroll 1");
+        Assert.True(Slot("HotbarGrid/1").highlightImage.enabled);
+        Do("press Alpha1", "scroll 1");
+        Assert.True(Slot("HotbarGrid/9").highlightImage.enabled);
+        Do("scroll -1");
+        Assert.True(Slot("HotbarGrid/0").highlightImage.enabled);
+
+        var text = Get<TMP_Text>("SelectedItemText");
+        Assert.False(text.enabled);
+        Inventory.AddItem(Grass, 5);
+        Assert.Equal("Grass", text.text);
+        Assert.True(text.enabled);
+
+        Do("press Q");
+        Assert.Equal(4, Slot("HotbarGrid/0").quantity);
+        Assert.NotNull(Object.FindObjectOfType<ItemDrop>());
+
+        GameObject dirt = Resources.Load<GameObject>("Dirt");
+        Slot("HotbarGrid/4").SetItem(dirt, 2);
+        Slot("HotbarGrid/5").SetItem(Grass, 3);
+        Do("drag HotbarGrid/4 HotbarGrid/5");
+        Assert.Equal(dirt, Slot("HotbarGrid/5").blockPrefab);
+        Assert.Equal(Grass, Slot("HotbarGrid/4").blockPrefab);
+        Do("press E", "drag HotbarGrid/4 InventoryGrid/3");
+        Assert.Equal(3, Slot("InventoryGrid/3").quantity);
+        Slot("HotbarGrid/6").SetItem(Grass, 2);
+        Do("drag HotbarGrid/6 InventoryGrid/3");
+        Assert.Equal(5, Slot("InventoryGrid/3").quantity);
+        Assert.True(Slot("HotbarGrid/6").IsEmpty());
+
+        Slot("HotbarGrid/7").SetItem(Grass, 8);
+        Do("rightclick HotbarGrid/7");
+        Assert.Equal(4, Slot("HotbarGrid/7").quantity);
+        Assert.Equal(4, Slot("InventoryGrid/0").quantity);
+    }
+}
