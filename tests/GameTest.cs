@@ -62,3 +62,10 @@ public abstract class GameTest : IDisposable
         return text;
     }
 }
+
+static class Children
+{
+    /// <summary>The components of an object's children, in order.</summary>
+    public static T[] GetComponentsInChildrenOf<T>(this GameObject go) =>
+        go.transform.Cast<Transform>().Select(t => t.GetComponent<T>()).ToArray();
+}
