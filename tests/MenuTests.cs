@@ -91,16 +91,22 @@ public class MenuTests : GameTest
     public void QuickSaveQuickLoadAndQuittingSave()
     {
         NewWorld("Quick");
-        Do("wait 4");
+        WithoutNpcs();
+        // The block in front is broken and its grass, picked up, is held in the hand; the new
+        // world's own first save is done.
+        Do("look 0 -42", "mouse 0 0.1", "mouse 0 0.1", "wait 4");
         File.Delete(SaveFile("Quick"));
         Do("press F5");
-        Assert.True(File.Exists(SaveFile("Quick")));
+        GameData save = JsonUtility.FromJson<GameData>(File.ReadAllText(SaveFile("Quick")));
+        Assert.Empty(save.placedBlocks);
+        Assert.Equal(new Vector3(0, 50, 1), save.brokenBlocks.Single().ToVector3());
 
-        WithoutNpcs();
-        Do("look 0 -42", "mouse 0 0.1", "mouse 0 0.1");
-        Assert.DoesNotContain(new Vector3(0, 50, 1), Island());
+        // The dirt under it takes three hits.
+        Do("mouse 0 0.1", "mouse 0 0.1", "mouse 0 0.1");
+        Assert.DoesNotContain(new Vector3(0, 49, 1), Island());
         Do("press F9", "wait 6");
-        Assert.Contains(new Vector3(0, 50, 1), Island());
+        Assert.Contains(new Vector3(0, 49, 1), Island());
+        Assert.DoesNotContain(new Vector3(0, 50, 1), Island());
 
         File.Delete(SaveFile("Quick"));
         Do("quit");

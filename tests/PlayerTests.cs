@@ -140,16 +140,16 @@ public class PlayerTests : GameTest
         Do("drag HotbarGrid/4 HotbarGrid/5");
         Assert.Equal(dirt, Slot("HotbarGrid/5").blockPrefab);
         Assert.Equal(Grass, Slot("HotbarGrid/4").blockPrefab);
-        Do("press E", "drag HotbarGrid/4 InventoryGrid/3");
-        Assert.Equal(3, Slot("InventoryGrid/3").quantity);
-        Slot("HotbarGrid/6").SetItem(Grass, 2);
-        Do("drag HotbarGrid/6 InventoryGrid/3");
-        Assert.Equal(5, Slot("InventoryGrid/3").quantity);
-        Assert.True(Slot("HotbarGrid/6").IsEmpty());
+        // A drop of 30 on a stack with 10 free moves 10.
+        Slot("HotbarGrid/6").SetItem(Grass, 30);
+        Slot("InventoryGrid/3").SetItem(Grass, 54);
+        Do("press E", "drag HotbarGrid/6 InventoryGrid/3");
+        Assert.Equal(64, Slot("InventoryGrid/3").quantity);
+        Assert.Equal(20, Slot("HotbarGrid/6").quantity);
 
-        Slot("HotbarGrid/7").SetItem(Grass, 8);
+        Slot("HotbarGrid/7").SetItem(Grass, 7);
         Do("rightclick HotbarGrid/7");
         Assert.Equal(4, Slot("HotbarGrid/7").quantity);
-        Assert.Equal(4, Slot("InventoryGrid/0").quantity);
+        Assert.Equal(3, Slot("InventoryGrid/0").quantity);
     }
 }

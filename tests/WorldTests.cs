@@ -107,7 +107,10 @@ public class WorldTests : GameTest
     {
         // Some walk off the island's edge later: the AI picks a new heading on every physics
         // step while its ledge rays miss, and its turns cancel out.
-        Do("click NewWorldButton", "type WorldNameInput Walkers", "click CreateWorldButton", "wait 2");
+        Do("click NewWorldButton", "type WorldNameInput Walkers", "click CreateWorldButton", "wait 0.5");
+        // They arrive as soon as the island is built, before the spawner's own first round.
+        Assert.NotEmpty(Object.FindObjectsOfType<NPCAI>());
+        Do("wait 1.5");
         NPCAI[] npcs = Object.FindObjectsOfType<NPCAI>();
         Assert.InRange(npcs.Length, 1, 5);
         foreach (NPCAI npc in npcs)
