@@ -116,7 +116,7 @@ public static class Scenes
     {
         var canvas = new GameObject("Canvas");
         canvas.AddComponent<Canvas>();
-        var menu = new GameObject("MainMenuManager").AddComponent<MainMenuManager>();
+        var menu = canvas.AddComponent<MainMenuManager>();
 
         menu.mainMenuPanel = Add<Image>(canvas, "MainMenuPanel").gameObject;
         menu.newWorldButton = MakeButton(menu.mainMenuPanel, "NewWorldButton", "New World");

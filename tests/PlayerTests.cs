@@ -23,10 +23,10 @@ public class PlayerTests : GameTest
     [Fact]
     public void MovingWalksRunsJumpsFliesAndSwitchesViews()
     {
-        Do("hold S 0.1");
-        Assert.Equal(-0.5f, Player.position.z, 1);
-        Do("hold S+LeftShift 0.1");
-        Assert.Equal(-1.5f, Player.position.z, 1);
+        Do("hold W 0.1");
+        Assert.Equal(0.5f, Player.position.z, 1);
+        Do("hold W+LeftShift 0.1");
+        Assert.Equal(1.5f, Player.position.z, 1);
 
         Output();
         Do("hold A 0.6");
