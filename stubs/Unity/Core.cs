@@ -29,7 +29,6 @@ namespace UnityEngine
         public override string ToString() => $"{name} ({GetType().Name})";
 
         public static void Destroy(Object obj) => Engine.QueueDestroy(obj);
-        public static void Destroy(Object obj, float t) => Engine.QueueDestroy(obj);
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target)
         {
@@ -67,7 +66,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -95,12 +93,11 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                {
-                    if (t == null) continue;
-                    if (t == typeof(RectTransform)) MakeRectTransform();
-                    else if (GetComponent(t) == null && !t.IsAbstract) AddComponent(t);
-                }
+            {
+                Type t = req.m_Type0;
+                if (t == typeof(RectTransform)) MakeRectTransform();
+                else if (GetComponent(t) == null && !t.IsAbstract) AddComponent(t);
+            }
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             components.Add(c);
@@ -156,12 +153,11 @@ namespace UnityEngine
         [NonSerialized] internal GameObject owner;
         public GameObject gameObject { get => owner; internal set => owner = value; }
         public Transform transform => owner.transform;
-        public string tag { get => owner.tag; set => owner.tag = value; }
+        public string tag => owner.tag;
         public override string name { get => owner.name; set => owner.name = value; }
         internal override bool IsAlive => !destroyed && owner != null && !owner.destroyed;
 
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public Component GetComponent(Type type) => owner.GetComponent(type);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
         public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
@@ -184,7 +180,6 @@ namespace UnityEngine
                 Engine.EnabledChanged(this);
             }
         }
-        public bool isActiveAndEnabled => isEnabled && owner.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -193,7 +188,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
         public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time);
-        public void CancelInvoke() => Engine.CancelInvoke(this);
     }
 
     public class ScriptableObject : Object
@@ -255,8 +249,8 @@ namespace UnityEngine
             get { Refresh(); return worldRot; }
             set => localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
+        public Vector3 localEulerAngles => localRot.eulerAngles;
         public Vector3 lossyScale => parentTransform == null ? localScl : Vector3.Scale(parentTransform.lossyScale, localScl);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
@@ -273,7 +267,6 @@ namespace UnityEngine
             v = Quaternion.Inverse(localRot) * (v - localPos);
             return new Vector3(v.x / localScl.x, v.y / localScl.y, v.z / localScl.z);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
         public Transform root => parentTransform == null ? this : parentTransform.root;
@@ -317,13 +310,8 @@ namespace UnityEngine
             if (!wasActive && willBeActive) Engine.Activated(gameObject);
         }
 
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            rotation = relativeTo == Space.Self ? rotation * q : q * rotation;
-        }
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z), Space.Self);
+        public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
+        public void Rotate(float x, float y, float z) => rotation = rotation * Quaternion.Euler(x, y, z);
         public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
@@ -331,15 +319,13 @@ namespace UnityEngine
             rotation = relativeTo == Space.Self ? rotation * q : q * rotation;
         }
         public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position, Vector3.up);
-        public void LookAt(Transform target) => LookAt(target.position);
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
     }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }

@@ -33,7 +33,7 @@ namespace UnityEngine
     {
         static HashSet<KeyCode> held = new HashSet<KeyCode>(), previous = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> next = new HashSet<KeyCode>();
-        static bool[] mouse = new bool[3], mousePrevious = new bool[3];
+        static bool[] mouse = new bool[3];
         static readonly bool[] mouseNext = new bool[3];
         static float mouseX, mouseY, scroll, nextX, nextY, nextScroll;
 
@@ -62,7 +62,6 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             previous = held;
-            mousePrevious = mouse;
         }
 
         internal static void Reset()
@@ -70,18 +69,14 @@ namespace UnityEngine
             next.Clear();
             held.Clear();
             previous.Clear();
-            for (int i = 0; i < 3; i++) mouseNext[i] = mouse[i] = mousePrevious[i] = false;
+            for (int i = 0; i < 3; i++) mouseNext[i] = mouse[i] = false;
             nextX = nextY = nextScroll = mouseX = mouseY = scroll = 0;
         }
 
         public static Vector3 mousePosition => new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !previous.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !held.Contains(key) && previous.Contains(key);
         public static bool GetMouseButton(int button) => mouse[button];
-        public static bool GetMouseButtonDown(int button) => mouse[button] && !mousePrevious[button];
-        public static bool GetMouseButtonUp(int button) => !mouse[button] && mousePrevious[button];
-        public static bool GetButton(string name) => name == "Jump" && GetKey(KeyCode.Space);
         public static bool GetButtonDown(string name) => name == "Jump" && GetKeyDown(KeyCode.Space);
 
         static float Pair(KeyCode plus, KeyCode plusAlt, KeyCode minus, KeyCode minusAlt) =>
@@ -99,6 +94,5 @@ namespace UnityEngine
                 default: return 0;
             }
         }
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
     }
 }

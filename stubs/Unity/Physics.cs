@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Impulse }
 
     public struct RaycastHit
     {
@@ -16,7 +16,6 @@ namespace UnityEngine
         public float distance;
         public Collider collider;
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     internal struct Box
@@ -98,25 +97,17 @@ namespace UnityEngine
         }
     }
 
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
-
     public class CharacterController : Collider
     {
         public float radius = 0.5f;
         public float height = 2f;
         public Vector3 center = Vector3.zero;
-        public bool isGrounded { get; private set; }
         internal override Box WorldBox => new Box(transform.position + center, new Vector3(radius, height / 2, radius));
 
         /// <summary>Moves by motion, axis by axis, stopped at the surface of solid colliders other than its own.</summary>
-        public CollisionFlags Move(Vector3 motion)
+        public void Move(Vector3 motion)
         {
-            if (!enabled) return CollisionFlags.None;
-            CollisionFlags flags = CollisionFlags.None;
-            Vector3 done = Physics.Sweep(this, WorldBox, motion, ref flags);
-            transform.position += done;
-            isGrounded = (flags & CollisionFlags.Below) != 0;
-            return flags;
+            if (enabled) transform.position += Physics.Sweep(this, WorldBox, motion);
         }
     }
 
@@ -124,7 +115,6 @@ namespace UnityEngine
     {
         [NonSerialized] public Vector3 linearVelocity;
         public bool useGravity = true;
-        public bool isKinematic;
         public float linearDamping;
         public float mass = 1f;
         [NonSerialized] Vector3 force;
@@ -132,14 +122,12 @@ namespace UnityEngine
         public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
         {
             if (mode == ForceMode.Impulse) linearVelocity += f / mass;
-            else if (mode == ForceMode.VelocityChange) linearVelocity += f;
-            else if (mode == ForceMode.Acceleration) force += f * mass;
             else force += f;
         }
 
         internal void Step(float dt)
         {
-            if (isKinematic || gameObject.asset || !gameObject.activeInHierarchy) return;
+            if (gameObject.asset || !gameObject.activeInHierarchy) return;
             linearVelocity += force / mass * dt;
             force = Vector3.zero;
             if (useGravity) linearVelocity += Physics.gravity * dt;
@@ -150,8 +138,7 @@ namespace UnityEngine
             if (solid.Length == 0) { transform.position += motion; return; }
             Box box = solid[0].WorldBox;
             foreach (Collider c in solid.Skip(1)) box = box.Union(c.WorldBox);
-            CollisionFlags flags = CollisionFlags.None;
-            Vector3 done = Physics.Sweep(this, box, motion, ref flags);
+            Vector3 done = Physics.Sweep(this, box, motion);
             for (int i = 0; i < 3; i++)
                 if (Math.Abs(done[i] - motion[i]) > 1e-6f) linearVelocity[i] = 0;
             transform.position += done;
@@ -172,7 +159,7 @@ namespace UnityEngine
         static bool Own(Component mover, Collider c) => c.transform.IsChildOf(mover.transform);
 
         // Moves a box axis by axis; each axis stops at the first solid box in its way.
-        internal static Vector3 Sweep(Component mover, Box box, Vector3 motion, ref CollisionFlags flags)
+        internal static Vector3 Sweep(Component mover, Box box, Vector3 motion)
         {
             Box all = box.Union(box.Moved(motion)).Grow(0.01f);
             List<Box> others = World(-1)
@@ -190,16 +177,13 @@ namespace UnityEngine
                     probe[axis] = d;
                     if (!cur.Union(cur.Moved(probe)).Overlaps(o)) continue;
                     float gap = d > 0 ? o.min[axis] - cur.max[axis] : o.max[axis] - cur.min[axis];
-                    if (d > 0 && gap >= -1e-4f && gap < d) { d = Math.Max(0, gap); Flag(ref flags, axis, true); }
-                    else if (d < 0 && gap <= 1e-4f && gap > d) { d = Math.Min(0, gap); Flag(ref flags, axis, false); }
+                    if (d > 0 && gap >= -1e-4f && gap < d) d = Math.Max(0, gap);
+                    else if (d < 0 && gap <= 1e-4f && gap > d) d = Math.Min(0, gap);
                 }
                 done[axis] = d;
             }
             return done;
         }
-
-        static void Flag(ref CollisionFlags flags, int axis, bool positive) =>
-            flags |= axis != 1 ? CollisionFlags.Sides : positive ? CollisionFlags.Above : CollisionFlags.Below;
 
         internal static void Simulate(float dt)
         {

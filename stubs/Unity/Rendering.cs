@@ -50,7 +50,7 @@ namespace UnityEngine
     }
     public class SkinnedMeshRenderer : Renderer { }
 
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
+    public enum TextureFormat { RGB24 = 3 }
 
     public class RenderTexture : Texture
     {
@@ -139,7 +139,6 @@ namespace UnityEngine
         public float spatialBlend;
         public float maxDistance = 500f;
         public AudioRolloffMode rolloffMode;
-        public AudioClip clip;
 
         /// <summary>The sound device's stand-in: prints the clip and its volume.</summary>
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
@@ -159,8 +158,7 @@ namespace UnityEngine
         }
         public void SetBool(string name, bool value) => bools[StringToHash(name)] = value;
         public void SetBool(int id, bool value) => bools[id] = value;
-        public bool GetBool(string name) => GetBool(StringToHash(name));
-        public bool GetBool(int id) => bools.TryGetValue(id, out bool v) && v;
+        public bool GetBool(string name) => bools.TryGetValue(StringToHash(name), out bool v) && v;
     }
 
     public static class SystemInfo

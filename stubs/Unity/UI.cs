@@ -52,7 +52,7 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
+        public Color normalColor, highlightedColor, pressedColor, selectedColor;
     }
 
     public class Selectable : Behaviour
@@ -61,7 +61,7 @@ namespace UnityEngine.UI
         public ColorBlock colors = new ColorBlock
         {
             normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.white,
-            selectedColor = Color.white, disabledColor = Color.white,
+            selectedColor = Color.white,
         };
         public void Select() { }
     }
