@@ -19,6 +19,8 @@ namespace UnityEngine
             if (p.Length == 0) return true;
             try { Do(p, line.Trim()); }
             catch (CommandError e) { Console.WriteLine(e.Message); }
+            // As Unity's event system does, an exception in a handler is logged and the run goes on.
+            catch (Exception e) { Debug.LogException(e); }
             return !Engine.QuitRequested;
         }
 
