@@ -133,7 +133,8 @@ namespace UnityEngine
             if (useGravity) linearVelocity += Physics.gravity * dt;
             linearVelocity *= Mathf.Clamp01(1f - linearDamping * dt);
             // The body's solid colliders, on its object and children, stop it; with none it passes through.
-            Collider[] solid = gameObject.GetComponentsInChildrenAll<Collider>().Where(c => !c.isTrigger && c.InWorld).ToArray();
+            Collider[] solid = Engine.Subtree(gameObject, false).SelectMany(g => g.GetComponents<Collider>())
+                .Where(c => !c.isTrigger && c.InWorld).ToArray();
             Vector3 motion = linearVelocity * dt;
             if (solid.Length == 0) { transform.position += motion; return; }
             Box box = solid[0].WorldBox;
@@ -241,15 +242,5 @@ namespace UnityEngine
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers) =>
             World(layerMask).Any(c => c.WorldBox.SqrDistance(position) <= radius * radius);
-    }
-
-    internal static class ComponentSearch
-    {
-        internal static IEnumerable<T> GetComponentsInChildrenAll<T>(this GameObject go)
-        {
-            foreach (T c in go.GetComponents<T>()) yield return c;
-            foreach (Transform child in go.transform.children)
-                foreach (T c in child.gameObject.GetComponentsInChildrenAll<T>()) yield return c;
-        }
     }
 }
