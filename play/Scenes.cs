@@ -16,20 +16,13 @@ public static class Scenes
 
     static GameObject grass, dirt, stone, drop, slot, heart, npc;
 
-    /// <summary>Boots an empty world: the prefabs, the scenes, the SaveLoadManager, then MainMenu.</summary>
+    /// <summary>Boots an empty world: the prefabs, the scenes, then MainMenu.</summary>
     public static void Boot()
     {
         Engine.Reset();
         MakePrefabs();
         Engine.Scenes["MainMenu"] = MainMenu;
         Engine.Scenes["OutdoorsScene"] = Outdoors;
-        Engine.Build(() =>
-        {
-            // It lives through every scene load, so it is made once, here.
-            var manager = new GameObject("SaveLoadManager").AddComponent<SaveLoadManager>();
-            manager.loadingPanel = Child(manager.gameObject, "LoadingPanel");
-            manager.loadingPanel.AddComponent<Image>();
-        });
         SceneManager.LoadScene("MainMenu");
         Engine.Step();
     }
@@ -114,6 +107,11 @@ public static class Scenes
 
     static void MainMenu()
     {
+        // The first one lives on through every scene load.
+        var manager = new GameObject("SaveLoadManager").AddComponent<SaveLoadManager>();
+        manager.loadingPanel = Child(manager.gameObject, "LoadingPanel");
+        manager.loadingPanel.AddComponent<Image>();
+
         var canvas = new GameObject("Canvas");
         canvas.AddComponent<Canvas>();
         var menu = canvas.AddComponent<MainMenuManager>();

@@ -67,6 +67,7 @@ public class CameraScreenshot : MonoBehaviour
 
         // Save PNG
         File.WriteAllBytes(filePath, screenshot.EncodeToPNG());
+        DestroyImmediate(screenshot);
         Debug.Log($"📸 Screenshot saved to: {filePath}");
     }
 }

@@ -39,9 +39,14 @@ public class CanvasToggle : MonoBehaviour
         if (targetCanvas != null)
         {
             // Uses activeSelf, so a canvas hidden by an inactive parent still toggles its own
-            // flag.
-            bool isActive = !targetCanvas.gameObject.activeSelf;
-            targetCanvas.gameObject.SetActive(isActive);
+            // flag. A canvas on this object or above it is only switched off as a component, since
+            // deactivating it would stop this script too.
+            bool ownCanvas = transform.IsChildOf(targetCanvas.transform);
+            bool isActive = ownCanvas ? !targetCanvas.enabled : !targetCanvas.gameObject.activeSelf;
+            if (ownCanvas)
+                targetCanvas.enabled = isActive;
+            else
+                targetCanvas.gameObject.SetActive(isActive);
             Debug.Log("Canvas " + (isActive ? "activated" : "deactivated"));
         }
     }

@@ -638,6 +638,9 @@ public class FirstPersonController : MonoBehaviour
             transform.position = new Vector3(data.positionX, data.positionY, data.positionZ);
             transform.rotation = new Quaternion(data.rotationX, data.rotationY, data.rotationZ, data.rotationW);
             playerCamera.localRotation = new Quaternion(data.cameraRotationX, data.cameraRotationY, data.cameraRotationZ, data.cameraRotationW);
+            // Mouse look sets the pitch from xRotation every frame, so it takes the loaded pitch.
+            xRotation = playerCamera.localEulerAngles.x;
+            if (xRotation > 180f) xRotation -= 360f;
 
             controller.enabled = true;
             

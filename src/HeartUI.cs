@@ -18,6 +18,12 @@ public class HeartUI : MonoBehaviour
     
     private bool currentState;
     private Coroutine scaleCoroutine;
+    private Vector3 restingScale;
+    
+    private void Awake()
+    {
+        restingScale = transform.localScale;
+    }
     
     /// <summary>
     /// The sprite is set on every call; the pulse only plays when the state flips.
@@ -31,8 +37,7 @@ public class HeartUI : MonoBehaviour
         // Animate when state changes
         if (animateOnChange && isFull != currentState)
         {
-            // Restarting stops the old pulse mid-scale, so the new one captures an already
-            // enlarged scale as its baseline.
+            // Restarting stops the old pulse mid-scale; the new one starts from the resting scale.
             if (scaleCoroutine != null)
                 StopCoroutine(scaleCoroutine);
             scaleCoroutine = StartCoroutine(ScaleHeart());
@@ -43,7 +48,7 @@ public class HeartUI : MonoBehaviour
     
     private System.Collections.IEnumerator ScaleHeart()
     {
-        Vector3 originalScale = transform.localScale;
+        Vector3 originalScale = restingScale;
         Vector3 targetScale = originalScale * scaleMultiplier;
         
         float timer = 0f;

@@ -229,12 +229,11 @@ public class InventorySlot : MonoBehaviour, IPointerClickHandler, IBeginDragHand
         }
         else if (eventData.button == PointerEventData.InputButton.Left)
         {
-            // Left-click to initiate drag
+            // A left click is no drag, and no end event would follow one begun here: it clears
+            // any drag visuals instead, so the slot never stays faded and deaf to the pointer.
             if (!IsEmpty())
             {
-                // Left-click only starts the drag visuals; no end event follows from a click, so
-                // the icon is cleaned up only by a real drag end.
-                OnBeginDrag(eventData);
+                OnEndDrag(eventData);
             }
         }
     }

@@ -39,10 +39,10 @@ public class ItemDrop : MonoBehaviour
         
         // Make collider a trigger for pickup
         Collider col = GetComponent<Collider>();
-        if (col != null)
+        // Only where the prefab has another collider to rest on: as its only collider, a trigger
+        // would let the drop fall through the ground. Pickup also works by distance.
+        if (col != null && GetComponentsInChildren<Collider>().Length > 1)
         {
-            // As a trigger the drop falls through solid colliders unless its prefab provides other
-            // collision; pickup relies on trigger and distance checks.
             col.isTrigger = true;
         }
 

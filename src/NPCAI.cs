@@ -224,9 +224,8 @@ public class NPCAI : MonoBehaviour
         
         if (Physics.Raycast(rayStart, transform.forward, out obstacleHit, obstacleRayLength, obstacleLayer))
         {
-            // Height is taken from a ray 0.1 m up, so it measures only the hit point near the
-            // base, about 0.1 above the feet, not the top.
-            float obstacleHeight = obstacleHit.point.y - transform.position.y;
+            // Height is the top of the collider that the ray 0.1 m up hits.
+            float obstacleHeight = obstacleHit.collider.bounds.max.y - transform.position.y;
             if (obstacleHeight > maxJumpableHeight)
             {
                 Debug.Log($"Obstacle too high: {obstacleHeight} > {maxJumpableHeight}");
@@ -289,7 +288,9 @@ public class NPCAI : MonoBehaviour
         yield return new WaitForSeconds(0.8f);
         
         isJumping = false;
-        currentState = NPCState.Walking;
+        // The wander routine may have turned the NPC idle during the jump; that state stays.
+        if (currentState == NPCState.Jumping)
+            currentState = NPCState.Walking;
         
         // Check if jump was successful by looking ahead again
         yield return new WaitForSeconds(0.5f);
@@ -320,6 +321,9 @@ public class NPCAI : MonoBehaviour
 
     void ChangeDirection()
     {
+        // A heading that still points behind the NPC is kept while it turns, so the checks on the
+        // next steps do not pick another one and flip the turn side.
+        if (Vector3.Dot(movementDirection, transform.forward) < 0f) return;
         // Turns 120 to 240 degrees from current facing, so the new heading always points roughly
         // backward.
         float randomAngle = Random.Range(120f, 240f);

@@ -88,7 +88,8 @@ public class NPCSpawner : MonoBehaviour
 
     void CheckAndSpawnNPCs()
     {
-        // Destroyed NPCs stay in the list as null entries, so they still count toward the cap.
+        // Destroyed NPCs leave the list first, so they no longer count toward the cap.
+        spawnedNPCs.RemoveAll(npc => npc == null);
         if (spawnedNPCs.Count >= maxNPCs) return;
         
         int currentCount = spawnedNPCs.Count;

@@ -158,9 +158,10 @@ public class PauseMenuManager : MonoBehaviour
         yield return new WaitForSecondsRealtime(0.1f);
 
         // Save the game
-        saveLoadManager.SaveGame();
-
-        ShowStatus("Game saved successfully!", Color.green);
+        if (saveLoadManager.SaveGame())
+            ShowStatus("Game saved successfully!", Color.green);
+        else
+            ShowStatus("Failed to save game!", Color.red);
 
         // Wait to show success message
         yield return new WaitForSecondsRealtime(1f);
@@ -180,8 +181,8 @@ public class PauseMenuManager : MonoBehaviour
 
     System.Collections.IEnumerator SaveAndQuitCoroutine()
     {
-        // Set before the checks and never cleared. Every path ends in a scene load, and this keeps
-        // further clicks out until then.
+        // Set before the checks and cleared only when the save fails. Every other path ends in a
+        // scene load, and this keeps further clicks out until then.
         isSaving = true;
 
         if (saveLoadManager == null)
@@ -205,8 +206,13 @@ public class PauseMenuManager : MonoBehaviour
         // Wait briefly to update UI
         yield return new WaitForSecondsRealtime(0.1f);
 
-        // Save the game
-        saveLoadManager.SaveGame();
+        // Save the game; a failed save stays in the pause menu, so the world is not left unsaved
+        if (!saveLoadManager.SaveGame())
+        {
+            ShowStatus("Failed to save game!", Color.red);
+            isSaving = false;
+            yield break;
+        }
 
         ShowStatus("Game saved! Returning to main menu...", Color.green);
 

@@ -35,13 +35,28 @@ public class SaveLoadManager : MonoBehaviour
 
     void Awake()
     {
+        // The menu scene holds a manager, so coming back to it brings a second one. The one kept
+        // from before stays, and the new one goes at once, before anything finds it.
+        if (FindObjectsOfType<SaveLoadManager>().Length > 1)
+        {
+            DestroyImmediate(gameObject);
+            return;
+        }
         DontDestroyOnLoad(gameObject);
-        // The save folder sits next to the data folder rather than in persistent data, so its
-        // location depends on where the build is installed.
+        // The save folder sits next to the data folder, so its location depends on where the
+        // build is installed. Where the user cannot write there, saves go to persistent data.
         savesFolderPath = Path.Combine(Application.dataPath, "..", saveFolderName);
         if (!Directory.Exists(savesFolderPath))
         {
-            Directory.CreateDirectory(savesFolderPath);
+            try
+            {
+                Directory.CreateDirectory(savesFolderPath);
+            }
+            catch (Exception)
+            {
+                savesFolderPath = Path.Combine(Application.persistentDataPath, saveFolderName);
+                Directory.CreateDirectory(savesFolderPath);
+            }
         }
         // The handler is removed again in OnDestroy, so a second instance that gets destroyed does
         // not leave a dangling subscription.
@@ -187,17 +202,20 @@ public class SaveLoadManager : MonoBehaviour
         }
     }
 
-    public void SaveGame()
+    /// <summary>
+    /// Returns whether the world was written to its save file.
+    /// </summary>
+    public bool SaveGame()
     {
         if (string.IsNullOrEmpty(currentWorldName))
         {
             Debug.LogWarning("Cannot save: No world name specified!");
-            return;
+            return false;
         }
         if (!IsInGameScene())
         {
             Debug.LogWarning("Cannot save: Not in game scene!");
-            return;
+            return false;
         }
         // References are looked up again in case this runs before InitializeGameScene has filled
         // them, for example on the first frame.
@@ -208,7 +226,7 @@ public class SaveLoadManager : MonoBehaviour
         if (terrainGenerator == null || survivalBlockPlacer == null || playerController == null)
         {
             Debug.LogError("Cannot save: Required components not found!");
-            return;
+            return false;
         }
         Debug.Log("Starting save process...");
         // Broken blocks are positions of terrain cubes the player removed. On load they are
@@ -244,8 +262,12 @@ public class SaveLoadManager : MonoBehaviour
         };
         Debug.Log($"Save data collected: Seed={currentWorldSeed}, {currentGameData.placedBlocks.Count} placed blocks, {currentGameData.brokenBlocks.Count} broken blocks");
         string savePath = GetSaveFilePath(currentWorldName);
-        SaveToFile(currentGameData, savePath);
+        if (!SaveToFile(currentGameData, savePath))
+        {
+            return false;
+        }
         Debug.Log("Game saved successfully: " + savePath);
+        return true;
     }
 
     List<BlockData> GetAllPlacedBlocksFromSurvivalPlacer()
@@ -661,7 +683,7 @@ public class SaveLoadManager : MonoBehaviour
         return Path.Combine(savesFolderPath, fileName + ".save");
     }
 
-    void SaveToFile(GameData data, string filePath)
+    bool SaveToFile(GameData data, string filePath)
     {
         try
         {
@@ -671,11 +693,12 @@ public class SaveLoadManager : MonoBehaviour
             string json = JsonUtility.ToJson(data, true);
             File.WriteAllText(filePath, json);
             Debug.Log("Game successfully saved to: " + filePath);
+            return true;
         }
         catch (Exception e)
         {
-            // A failed save is logged and swallowed, and SaveGame still logs success afterwards.
             Debug.LogError("Failed to save game: " + e.Message);
+            return false;
         }
     }
 

@@ -197,6 +197,8 @@ public class SurvivalBlockPlacer : MonoBehaviour
     
     private void StartBreaking(GameObject block, BlockAttributes attributes)
     {
+        // The previous target's shake stops here, and that block goes back to its place.
+        ResetBreaking();
         targetBlock = block;
         targetAttributes = attributes;
         breakProgress = 0f;

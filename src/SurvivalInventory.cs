@@ -95,10 +95,10 @@ public class SurvivalInventory : MonoBehaviour
             DropEquippedItem();
         }
 
-        // Hotbar selection (1-10 keys)
+        // Hotbar selection (keys 1-9, then 0 for the tenth slot)
         for (int i = 0; i < Mathf.Min(hotbarSize, 10); i++)
         {
-            if (Input.GetKeyDown(KeyCode.Alpha1 + i))
+            if (Input.GetKeyDown(i < 9 ? KeyCode.Alpha1 + i : KeyCode.Alpha0))
             {
                 SelectHotbarSlot(i);
             }

@@ -51,6 +51,21 @@ public class MenuTests : GameTest
         GameData save = JsonUtility.FromJson<GameData>(File.ReadAllText(SaveFile("Alpha")));
         Assert.Equal("Alpha", save.worldName);
         Assert.Equal(777, save.worldSeed);
+
+        // Installed where the user cannot write beside it, the game saves in the user's own data.
+        System.Environment.SetEnvironmentVariable("GAME_DATA_PATH", "/sys/kernel");
+        System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
+        try
+        {
+            Scenes.Boot();
+            NewWorld("Beta", 5);
+            Do("wait 4");
+            Assert.True(File.Exists(Path.Combine(Root, "Game", "Saves", "Beta.save")));
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+        }
     }
 
     [Fact]
@@ -135,7 +150,10 @@ public class MenuTests : GameTest
         Do("click NewWorldButton", "type WorldNameInput Words", "type SeedInput stone island", "click CreateWorldButton");
         Assert.Equal("stone island".GetHashCode(), manager.currentWorldSeed);
 
-        Do("press Escape", "click QuitWithoutSaveButton", "wait 0.1", "click NewWorldButton", "type WorldNameInput Empty");
+        // The menu scene's own manager leaves again: one runs the game.
+        Do("press Escape", "click QuitWithoutSaveButton", "wait 0.1");
+        Assert.Same(manager, Object.FindObjectsOfType<SaveLoadManager>().Single());
+        Do("click NewWorldButton", "type WorldNameInput Empty");
         Get<TMP_InputField>("SeedInput").text = "";
         Do("click CreateWorldButton");
         Assert.Equal("Empty", manager.currentWorldName);

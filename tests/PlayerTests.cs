@@ -79,6 +79,17 @@ public class PlayerTests : GameTest
         Do("mouse 1 0.1");
         Assert.Equal(5, Slot("HotbarGrid/0").quantity);
         Assert.Equal(2, Object.FindObjectsOfType<BlockAttributes>().Count(b => b.transform.parent == null));
+
+        // With the button held, the aim moves on to another block while the first one shakes:
+        // the first stays in its place.
+        Input.Hold(new KeyCode[0], 0);
+        Engine.Step();
+        Assert.Equal(5f, placed.currentHealth);
+        Input.Move(54, 0, 0);
+        Engine.Run(0.5f);
+        Input.Hold(new KeyCode[0]);
+        Engine.Step();
+        Assert.Equal(new Vector3(0, 50, 1), placed.transform.position);
     }
 
     [Fact]
@@ -99,6 +110,19 @@ public class PlayerTests : GameTest
         drop = Object.FindObjectOfType<ItemDrop>();
         Assert.Equal(2, drop.quantity);
         Assert.True(Inventory.HasItem(Grass, 60 * 64));
+
+        // A drop whose only collider is the one it needs rests on the ground out of the player's
+        // reach.
+        GameObject bare = Engine.Prefab("BareDrop");
+        bare.AddComponent<Rigidbody>();
+        bare.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
+        bare.AddComponent<ItemDrop>();
+        Assert.True(Physics.Raycast(new Vector3(-7, 70, 0), Vector3.down, out RaycastHit top, 40f));
+        ItemDrop.SpawnDrop(bare, Grass, top.point + Vector3.up * 0.5f);
+        Do("wait 3");
+        ItemDrop resting = Object.FindObjectsOfType<ItemDrop>().Single(d => d.name.StartsWith("BareDrop"));
+        Assert.True(Physics.Raycast(resting.transform.position, Vector3.down, out RaycastHit ground, 2f));
+        Assert.True(ground.transform.IsChildOf(Get("TerrainGenerator").transform));
     }
 
     [Fact]
@@ -151,5 +175,11 @@ public class PlayerTests : GameTest
         Do("rightclick HotbarGrid/7");
         Assert.Equal(4, Slot("HotbarGrid/7").quantity);
         Assert.Equal(3, Slot("InventoryGrid/0").quantity);
+
+        // A plain left click, with no drag, leaves the slot as it was.
+        Do("click HotbarGrid/7");
+        var group = Get<CanvasGroup>("HotbarGrid/7");
+        Assert.Equal((1f, true), (group.alpha, group.blocksRaycasts));
+        Assert.Null(GameObject.Find("DraggedIcon"));
     }
 }

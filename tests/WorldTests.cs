@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -50,7 +51,16 @@ public class WorldTests : GameTest
         Assert.Equal("Game saved successfully!", Get<TMP_Text>("StatusText").text);
         Assert.True(File.Exists(SaveFile("Paused")));
 
+        // A save that cannot be written says so, and Save and Quit then stays in the game.
         File.Delete(SaveFile("Paused"));
+        Directory.CreateDirectory(SaveFile("Paused"));
+        Do("wait 1", "click SaveButton", "wait 0.5");
+        Assert.Equal("Failed to save game!", Get<TMP_Text>("StatusText").text);
+        Do("wait 1", "click SaveAndQuitButton", "wait 1.5");
+        Assert.Equal("Failed to save game!", Get<TMP_Text>("StatusText").text);
+        Assert.Equal("OutdoorsScene", SceneManager.GetActiveScene().name);
+        Directory.Delete(SaveFile("Paused"));
+
         Do("wait 1", "click SaveAndQuitButton", "wait 1.5");
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.True(File.Exists(SaveFile("Paused")));
@@ -86,6 +96,10 @@ public class WorldTests : GameTest
         Assert.Equal(2, FullHearts());
         Assert.Equal("HeartEmpty", Get<Image>("Hearts/9").sprite.name);
         Assert.Equal(2, changed);
+
+        // Hearts 6 and 7 changed twice within a pulse; once it ends, no heart is left larger.
+        Do("wait 1");
+        Assert.All(Get("Hearts").GetComponentsInChildrenOf<Transform>(), heart => Assert.Equal(Vector3.one, heart.localScale));
     }
 
     [Fact]
@@ -105,8 +119,8 @@ public class WorldTests : GameTest
     [Fact]
     public void NpcsStandOnTheIslandWithinTheCapAndWander()
     {
-        // Some walk off the island's edge later: the AI picks a new heading on every physics
-        // step while its ledge rays miss, and its turns cancel out.
+        // Some walk off the island's edge later: a jump near the edge skips the ledge checks, and
+        // a turn's arc can reach farther than the ledge rays look ahead.
         Do("click NewWorldButton", "type WorldNameInput Walkers", "click CreateWorldButton", "wait 0.5");
         // They arrive as soon as the island is built, before the spawner's own first round.
         Assert.NotEmpty(Object.FindObjectsOfType<NPCAI>());
@@ -122,6 +136,36 @@ public class WorldTests : GameTest
         Vector3[] before = npcs.Select(n => n.transform.position).ToArray();
         Do("wait 1");
         Assert.Contains(npcs, n => Vector3.Distance(n.transform.position, before[System.Array.IndexOf(npcs, n)]) > 1f);
+
+        // A new heading that points behind the NPC is kept by the checks that follow, so it turns
+        // one way.
+        NPCAI ai = npcs[0];
+        object Call(string method) => typeof(NPCAI).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ai, null);
+        FieldInfo heading = typeof(NPCAI).GetField("movementDirection", BindingFlags.NonPublic | BindingFlags.Instance);
+        Call("ChangeDirection");
+        Vector3 turn = (Vector3)heading.GetValue(ai);
+        Call("ChangeDirection");
+        Assert.Equal(turn, heading.GetValue(ai));
+
+        // An obstacle is measured to its top: one under the high ray but taller than a jump is not
+        // jumped, a one-block step is.
+        ai.transform.position = new Vector3(0, 50.5f, -2.5f);
+        ai.transform.rotation = Quaternion.identity;
+        var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+        wall.size = new Vector3(1, 1.8f, 1);
+        wall.transform.position = new Vector3(0, 51.4f, -1.5f);
+        Assert.False((bool)Call("IsObstacleJumpable"));
+        wall.size = Vector3.one;
+        wall.transform.position = new Vector3(0, 51f, -1.5f);
+        Assert.True((bool)Call("IsObstacleJumpable"));
+
+        // The spawner's rounds, one each 5 seconds, replace NPCs that are gone, again and again.
+        for (int round = 0; round < 3; round++)
+        {
+            foreach (NPCAI npc in Object.FindObjectsOfType<NPCAI>()) Object.Destroy(npc.gameObject);
+            Do("wait 5.5");
+            Assert.NotEmpty(Object.FindObjectsOfType<NPCAI>());
+        }
     }
 
     [Fact]
@@ -195,6 +239,15 @@ public class WorldTests : GameTest
         Assert.False(Get("HUD").activeSelf);
         Do("press F1");
         Assert.True(Get("HUD").activeSelf);
+
+        // A toggle on the canvas's own object switches the canvas and stays on to switch it back.
+        var own = new GameObject("OwnCanvas");
+        var canvas = own.AddComponent<Canvas>();
+        own.AddComponent<CanvasToggle>().toggleKey = KeyCode.F4;
+        Do("press F4");
+        Assert.False(canvas.enabled);
+        Do("press F4");
+        Assert.True(canvas.enabled);
     }
 
     [Fact]

@@ -82,8 +82,10 @@ namespace UnityEngine
                     break;
                 case "click":
                     Need(p, 2, "click NAME");
-                    Button b = Find(p[1], true).GetComponent<Button>() ?? throw new CommandError($"{p[1]} has no Button");
-                    if (b.interactable && b.enabled) b.onClick.Invoke();
+                    GameObject clicked = Find(p[1], true);
+                    Button b = clicked.GetComponent<Button>();
+                    if (b != null && b.interactable && b.enabled) b.onClick.Invoke();
+                    else if (b == null && !PointerClick(clicked, PointerEventData.InputButton.Left)) throw new CommandError($"{p[1]} has no Button");
                     Engine.Step();
                     break;
                 case "type":
@@ -94,8 +96,7 @@ namespace UnityEngine
                     break;
                 case "rightclick":
                     Need(p, 2, "rightclick NAME");
-                    var click = new PointerEventData { button = PointerEventData.InputButton.Right, position = Input.mousePosition };
-                    foreach (IPointerClickHandler h in Find(p[1], true).GetComponents<IPointerClickHandler>()) h.OnPointerClick(click);
+                    PointerClick(Find(p[1], true), PointerEventData.InputButton.Right);
                     Engine.Step();
                     break;
                 case "drag":
@@ -142,6 +143,15 @@ namespace UnityEngine
 
         // As Unity's event system sends a drag: begin and drag on the source, drop on the target
         // with the source as the dragged object, end on the source.
+        /// <summary>Sends a click with the button to the object's click handlers; false if it has none.</summary>
+        static bool PointerClick(GameObject target, PointerEventData.InputButton button)
+        {
+            var click = new PointerEventData { button = button, position = Input.mousePosition };
+            IPointerClickHandler[] handlers = target.GetComponents<IPointerClickHandler>();
+            foreach (IPointerClickHandler h in handlers) h.OnPointerClick(click);
+            return handlers.Length > 0;
+        }
+
         static void Drag(GameObject from, GameObject to)
         {
             var data = new PointerEventData { button = PointerEventData.InputButton.Left, position = Input.mousePosition, pointerDrag = from };

@@ -133,6 +133,8 @@ namespace UnityEngine
             return default;
         }
 
+        public T[] GetComponentsInChildren<T>() => Engine.Subtree(this, true).SelectMany(g => g.GetComponents<T>()).ToArray();
+
         public T GetComponentInParent<T>()
         {
             for (Transform t = transform; t != null; t = t.parent)
@@ -161,6 +163,7 @@ namespace UnityEngine
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
         public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
+        public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
         public bool CompareTag(string t) => owner.tag == t;
     }

@@ -18,6 +18,12 @@ namespace UnityEngine
         public Transform transform => collider != null ? collider.transform : null;
     }
 
+    /// <summary>A collider's world-space box, by its corners.</summary>
+    public struct Bounds
+    {
+        public Vector3 min, max;
+    }
+
     internal struct Box
     {
         public Vector3 min, max;
@@ -79,6 +85,7 @@ namespace UnityEngine
         public bool enabled { get => colliderEnabled; set => colliderEnabled = value; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         internal abstract Box WorldBox { get; }
+        public Bounds bounds => new Bounds { min = WorldBox.min, max = WorldBox.max };
         internal bool InWorld => IsAlive && colliderEnabled && !gameObject.asset && gameObject.activeInHierarchy;
     }
 
@@ -143,6 +150,14 @@ namespace UnityEngine
             for (int i = 0; i < 3; i++)
                 if (Math.Abs(done[i] - motion[i]) > 1e-6f) linearVelocity[i] = 0;
             transform.position += done;
+            // On the ground, friction (Unity's default, 0.6) slows what slides along it.
+            if (motion.y < 0 && done.y > motion.y)
+            {
+                var slide = new Vector3(linearVelocity.x, 0, linearVelocity.z);
+                float slow = 0.6f * -Physics.gravity.y * dt;
+                slide = slide.magnitude > slow ? slide - slide.normalized * slow : Vector3.zero;
+                linearVelocity = new Vector3(slide.x, linearVelocity.y, slide.z);
+            }
         }
     }
 
