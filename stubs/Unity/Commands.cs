@@ -141,8 +141,6 @@ namespace UnityEngine
             return go;
         }
 
-        // As Unity's event system sends a drag: begin and drag on the source, drop on the target
-        // with the source as the dragged object, end on the source.
         /// <summary>Sends a click with the button to the object's click handlers; false if it has none.</summary>
         static bool PointerClick(GameObject target, PointerEventData.InputButton button)
         {
@@ -152,6 +150,8 @@ namespace UnityEngine
             return handlers.Length > 0;
         }
 
+        // As Unity's event system sends a drag: begin and drag on the source, drop on the target
+        // with the source as the dragged object, end on the source.
         static void Drag(GameObject from, GameObject to)
         {
             var data = new PointerEventData { button = PointerEventData.InputButton.Left, position = Input.mousePosition, pointerDrag = from };
