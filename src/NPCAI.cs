@@ -242,7 +242,7 @@ public class NPCAI : MonoBehaviour
     /// </summary>
     void CheckForLedges()
     {
-        bool groundFound = true;
+        bool ledgeDetected = true;
         
         for (int i = 0; i < ledgeRaysCount; i++)
         {
@@ -254,12 +254,12 @@ public class NPCAI : MonoBehaviour
             {
                 // A single ground hit among the rays is enough to keep walking; the NPC turns only
                 // when every ray misses.
-                groundFound = false;
+                ledgeDetected = false;
                 break;
             }
         }
         
-        if (groundFound)
+        if (ledgeDetected)
         {
             ChangeDirection();
             ResetJumpAttempts();
