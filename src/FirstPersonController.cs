@@ -485,7 +485,7 @@ public class FirstPersonController : MonoBehaviour
         
         if (clips == null || clips.Length == 0) return;
         
-        AudioClip randomClip = clips[UnityEngine.Random.Range(0, clips.Length)];
+        AudioClip randomClip = clips[Random.Range(0, clips.Length)];
         if (randomClip != null)
         {
             audioSource.PlayOneShot(randomClip, runInput ? soundCollection.runVolume : soundCollection.walkVolume);
@@ -501,7 +501,7 @@ public class FirstPersonController : MonoBehaviour
         
         if (clips == null || clips.Length == 0) return;
         
-        AudioClip randomClip = clips[UnityEngine.Random.Range(0, clips.Length)];
+        AudioClip randomClip = clips[Random.Range(0, clips.Length)];
         if (randomClip != null)
         {
             audioSource.PlayOneShot(randomClip, jumpSoundVolume);
@@ -519,7 +519,7 @@ public class FirstPersonController : MonoBehaviour
         
         if (clips == null || clips.Length == 0) return;
         
-        AudioClip randomClip = clips[UnityEngine.Random.Range(0, clips.Length)];
+        AudioClip randomClip = clips[Random.Range(0, clips.Length)];
         if (randomClip != null)
         {
             audioSource.PlayOneShot(randomClip, landSoundVolume);

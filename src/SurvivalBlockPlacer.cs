@@ -270,9 +270,9 @@ public class SurvivalBlockPlacer : MonoBehaviour
             // on every frame.
             if (blockTransform == null) yield break;
 
-            float x = UnityEngine.Random.Range(-1f, 1f) * shakeIntensity;
-            float y = UnityEngine.Random.Range(-1f, 1f) * shakeIntensity;
-            float z = UnityEngine.Random.Range(-1f, 1f) * shakeIntensity;
+            float x = Random.Range(-1f, 1f) * shakeIntensity;
+            float y = Random.Range(-1f, 1f) * shakeIntensity;
+            float z = Random.Range(-1f, 1f) * shakeIntensity;
 
             blockTransform.position = originalPosition + new Vector3(x, y, z);
             elapsed += Time.deltaTime;
@@ -354,9 +354,9 @@ public class SurvivalBlockPlacer : MonoBehaviour
             for (int i = 0; i < dropCount; i++)
             {
                 Vector3 offset = new Vector3(
-                    UnityEngine.Random.Range(-0.3f, 0.3f), 
+                    Random.Range(-0.3f, 0.3f), 
                     0.5f, 
-                    UnityEngine.Random.Range(-0.3f, 0.3f)
+                    Random.Range(-0.3f, 0.3f)
                 );
                 
                 GameObject dropped = Instantiate(dropPrefab, blockPos + offset, Quaternion.identity);
