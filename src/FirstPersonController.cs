@@ -317,12 +317,11 @@ public class FirstPersonController : MonoBehaviour
         // the height-adjusted offset.
         Vector3 directionToCamera = (cameraHolder.TransformPoint(desiredCameraPos) - cameraHolder.position).normalized;
         
-        float maxDist = thirdPersonDistance;
         float actualDistance = thirdPersonDistance;
         
         // A 0.3-unit sphere pulls the camera in front of walls. A hit at 3.0 gives 2.8; the 0.5
         // floor keeps the camera from entering the player.
-        if (Physics.SphereCast(cameraHolder.position, 0.3f, directionToCamera, out hit, maxDist, cameraCollisionMask))
+        if (Physics.SphereCast(cameraHolder.position, 0.3f, directionToCamera, out hit, thirdPersonDistance, cameraCollisionMask))
         {
             actualDistance = Mathf.Max(0.5f, hit.distance - 0.2f);
         }
