@@ -605,7 +605,7 @@ public class SurvivalInventory : MonoBehaviour
     }
 
     /// <summary>
-    /// Split a stack of items (shift-click functionality)
+    /// Split a stack of items (right-click functionality)
     /// </summary>
     public void SplitStack(int slotIndex)
     {
